@@ -69,6 +69,7 @@ namespace MinGame.core.gbox
 
         private void showAbout()
         {
+            System.Windows.MessageBox.Show("MinGame " + MgoConfig.VERSION, "关于");
         }
     }
 }

@@ -37,7 +37,7 @@ namespace MinGame.core.net
                 try
                 {
                     // 创建要发送的数据
-                    var jsonContent = new StringContent("{\"key\":\"cs\"}", Encoding.UTF8, "application/json");
+                    var jsonContent = new StringContent(data, Encoding.UTF8, "application/json");
 
                     // 发送 POST 请求
                     HttpResponseMessage response = await client.PostAsync(url, jsonContent);
