@@ -20,7 +20,8 @@ namespace MinGame.Tests
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(UninstallPath + "\\" + full))
             {
                 key.SetValue("DisplayName", full);
-                key.SetValue("Version", "2.5.1");
+                key.SetValue("DisplayVersion", "2.5.1");
+                key.SetValue("Version", 0x02050001, RegistryValueKind.DWord);
                 key.SetValue("UninstallString", "uninst.exe /S");
             }
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(UninstallPath + "\\" + bare))

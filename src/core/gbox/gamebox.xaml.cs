@@ -82,7 +82,7 @@ namespace MinGame.core.gbox
             try
             {
                 //设置缓存目录
-                MgoConfig.WEB_CACHE_DIR = "C:\\Users\\" + SoftMgr.getInstance().getUserName() + "\\AppData\\Local\\WV2GameBox";
+                MgoConfig.WEB_CACHE_DIR = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\WV2GameBox";
                 if (!Directory.Exists(MgoConfig.WEB_CACHE_DIR))
                 {
                     Directory.CreateDirectory(MgoConfig.WEB_CACHE_DIR);
@@ -129,7 +129,7 @@ namespace MinGame.core.gbox
             STEP++;
             if (STEP == 1)
             {
-                string dir = "C:\\Users\\" + SoftMgr.getInstance().getUserName() + "\\AppData\\Local\\WV2GameBox\\tmp";
+                string dir = MgoConfig.WEB_CACHE_DIR + "\\tmp";
                 if (!Directory.Exists(dir))
                 {
                     reloadWeb(MgoConfig.URL_SOFTCENTER + "?key=" + Math.Round(DateTime.Now.Ticks / 1000000000.0, 0).ToString());
@@ -165,7 +165,17 @@ namespace MinGame.core.gbox
                 net.NetTool.getInstance().get(MgoConfig.API_HEAD + "api/scenter/stateinfo?act=4&key=" + macAddress, null);
 
 
-                System.Diagnostics.Process.Start(den.ResultFilePath);
+                if (MessageBox.Show("下载完成，是否打开 " + den.ResultFilePath + " ？", "下载", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                {
+                    try
+                    {
+                        System.Diagnostics.Process.Start(den.ResultFilePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                }
             }
         }
 
@@ -191,6 +201,8 @@ namespace MinGame.core.gbox
             {
                 JObject o = JObject.Parse(e.WebMessageAsJson.ToString());
                 int cmd = (int)o.GetValue("cmd");
+                // Only the client's own pages may uninstall or open installed software.
+                bool ownPage = e.Source.StartsWith(MgoConfig.URL_SOFTCENTER) || e.Source.StartsWith(MgoConfig.URL_LOCALTEST + "/");
                 switch (cmd)
                 {
                     case 1:
@@ -205,11 +217,11 @@ namespace MinGame.core.gbox
                         break;
 
                     case 4:
-                        this.softUninstal(o);
+                        if (ownPage) this.softUninstal(o);
                         break;
 
                     case 5:
-                        this.softOpen(o);
+                        if (ownPage) this.softOpen(o);
                         break;
 
                     case 6:

@@ -63,7 +63,7 @@ namespace MinGame.core.net
 
 
                 }
-                catch (HttpRequestException e)
+                catch (Exception e)
                 {
                     System.Console.WriteLine($"请求错误: {e.Message}");
                 }
@@ -89,7 +89,7 @@ namespace MinGame.core.net
                     string responseBody = await response.Content.ReadAsStringAsync();
                     System.Console.WriteLine(responseBody);
                 }
-                catch (HttpRequestException e)
+                catch (Exception e)
                 {
                     System.Console.WriteLine($"请求错误: {e.Message}");
                 }

@@ -133,15 +133,18 @@ namespace MinGame.core.pc
 
                         string installLocation = subKey.GetValue("InstallLocation", "--").ToString();
                         string version = subKey.GetValue("Version", "--").ToString();
+                        subKey.Close();
 
                         if (displayName .Equals(name))
                         {
+                            uninstallKey.Close();
                             return true;
 
                         }
                    
                     }
                 }
+                uninstallKey.Close();
             }
             catch (Exception ex)
             {
@@ -170,14 +173,15 @@ namespace MinGame.core.pc
                         string displayName = subKey.GetValue("DisplayName", "--").ToString();
 
                         string installLocation = subKey.GetValue("InstallLocation", "--").ToString();
-                        string version = subKey.GetValue("Version", "--").ToString();
+                        string version = subKey.GetValue("DisplayVersion", "--").ToString();
                         string unistallPath = subKey.GetValue("UninstallString", "-|-").ToString();
-                        // The display name is passed as both subKeyName and name.
-                        SoftItem softItem = new SoftItem(displayName, displayName, version, installLocation, unistallPath);
+                        subKey.Close();
+                        SoftItem softItem = new SoftItem(subKeyName, displayName, version, installLocation, unistallPath);
 
                         list.Add(softItem);
                     }
                 }
+                uninstallKey.Close();
             }
             catch (Exception ex)
             {
