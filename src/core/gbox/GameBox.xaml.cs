@@ -144,19 +144,19 @@ namespace MinGame.core.gbox
 
         private void CoreWebView2_DownloadStarting(object sender, CoreWebView2DownloadStartingEventArgs e)
         {
-            CoreWebView2DownloadOperation den = e.DownloadOperation;
+            CoreWebView2DownloadOperation download = e.DownloadOperation;
 
-            den.BytesReceivedChanged += DownloadOperation_BytesReceivedChanged;
-            den.EstimatedEndTimeChanged += DownloadOperation_EstimatedEndTimeChanged;
-            den.StateChanged += DownloadOperation_StateChanged;
+            download.BytesReceivedChanged += DownloadOperation_BytesReceivedChanged;
+            download.EstimatedEndTimeChanged += DownloadOperation_EstimatedEndTimeChanged;
+            download.StateChanged += DownloadOperation_StateChanged;
         }
 
         private void DownloadOperation_StateChanged(object sender, object e)
         {
-            CoreWebView2DownloadOperation den = (CoreWebView2DownloadOperation)sender;
-            mgoLog("status = " + den.State.ToString());
-            BugTrace.info("status = " + den.State.ToString());
-            if (den.State.ToString().Equals("Completed"))
+            CoreWebView2DownloadOperation download = (CoreWebView2DownloadOperation)sender;
+            mgoLog("status = " + download.State.ToString());
+            BugTrace.info("status = " + download.State.ToString());
+            if (download.State.ToString().Equals("Completed"))
             {
                 mgoLog("download Completed");
 
@@ -165,11 +165,11 @@ namespace MinGame.core.gbox
                 net.NetTool.getInstance().get(MgoConfig.API_HEAD + "api/scenter/stateinfo?act=4&key=" + macAddress, null);
 
 
-                if (MessageBox.Show("下载完成，是否打开 " + den.ResultFilePath + " ？", "下载", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MessageBox.Show("下载完成，是否打开 " + download.ResultFilePath + " ？", "下载", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     try
                     {
-                        System.Diagnostics.Process.Start(den.ResultFilePath);
+                        System.Diagnostics.Process.Start(download.ResultFilePath);
                     }
                     catch (Exception ex)
                     {
@@ -181,16 +181,16 @@ namespace MinGame.core.gbox
 
         private void DownloadOperation_EstimatedEndTimeChanged(object sender, object e)
         {
-            CoreWebView2DownloadOperation den = (CoreWebView2DownloadOperation)sender;
-            mgoLog("use time = " + den.EstimatedEndTime.ToString());
-            BugTrace.info("use time = " + den.EstimatedEndTime.ToString());
+            CoreWebView2DownloadOperation download = (CoreWebView2DownloadOperation)sender;
+            mgoLog("use time = " + download.EstimatedEndTime.ToString());
+            BugTrace.info("use time = " + download.EstimatedEndTime.ToString());
         }
 
         private void DownloadOperation_BytesReceivedChanged(object sender, object e)
         {
-            CoreWebView2DownloadOperation den = (CoreWebView2DownloadOperation)sender;
-            mgoLog("(" + den.BytesReceived.ToString() + "/" + den.TotalBytesToReceive.ToString() + ")  state=" + den.State.ToString());
-            BugTrace.info("(" + den.BytesReceived.ToString() + "/" + den.TotalBytesToReceive.ToString() + ")  state=" + den.State.ToString());
+            CoreWebView2DownloadOperation download = (CoreWebView2DownloadOperation)sender;
+            mgoLog("(" + download.BytesReceived.ToString() + "/" + download.TotalBytesToReceive.ToString() + ")  state=" + download.State.ToString());
+            BugTrace.info("(" + download.BytesReceived.ToString() + "/" + download.TotalBytesToReceive.ToString() + ")  state=" + download.State.ToString());
         }
 
         private void CoreWebView2_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
@@ -348,11 +348,11 @@ namespace MinGame.core.gbox
             Console.WriteLine("softOpen sname = " + sname);
             Console.WriteLine("softOpen webmsg = " + webmsg);
 
-            String quickLaunchFolder = @"C:\ProgramData\Microsoft\Windows\Start Menu\Programs";
+            String startMenuFolder = @"C:\ProgramData\Microsoft\Windows\Start Menu\Programs";
             SoftMgr.startPath = null;
             string softName = string.Format(@"\{0}.lnk", sname);
             Console.WriteLine("softName = " + softName);
-            SoftMgr.getInstance().FindLnkFiles(quickLaunchFolder, softName);
+            SoftMgr.getInstance().FindLnkFiles(startMenuFolder, softName);
             if (SoftMgr.startPath != null)
             {
                 System.Diagnostics.Process.Start(SoftMgr.startPath);
