@@ -52,7 +52,7 @@ namespace MinGame.core.gbox
                     topContent.Children.Remove(txtLog);
                 }
 
-                BoxMenu menu = new BoxMenu(this);
+                new BoxMenu(this);
 
                 initWeb();
                 test4mgo();
@@ -195,11 +195,11 @@ namespace MinGame.core.gbox
 
         private void CoreWebView2_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
-            Console.WriteLine("--->> " + e.WebMessageAsJson.ToString());
+            Console.WriteLine("--->> " + e.WebMessageAsJson);
 
             try
             {
-                JObject o = JObject.Parse(e.WebMessageAsJson.ToString());
+                JObject o = JObject.Parse(e.WebMessageAsJson);
                 int cmd = (int)o.GetValue("cmd");
                 // Only the client's own pages may uninstall or open installed software.
                 bool ownPage = e.Source.StartsWith(MgoConfig.URL_SOFTCENTER) || e.Source.StartsWith(MgoConfig.URL_LOCALTEST + "/");

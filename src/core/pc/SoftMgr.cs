@@ -130,9 +130,6 @@ namespace MinGame.core.pc
                         // The "--" default keeps ToString() from running on a missing value, so
                         // keys without a DisplayName are compared as "--".
                         string displayName = subKey.GetValue("DisplayName", "--").ToString();
-
-                        string installLocation = subKey.GetValue("InstallLocation", "--").ToString();
-                        string version = subKey.GetValue("Version", "--").ToString();
                         subKey.Close();
 
                         if (displayName .Equals(name))
@@ -246,7 +243,6 @@ namespace MinGame.core.pc
             try
             {
                 NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
-                string mac = "";
                 foreach (NetworkInterface nic in interfaces)
                 {
                     if (nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet ||
@@ -256,11 +252,10 @@ namespace MinGame.core.pc
                         byte[] bytes = address.GetAddressBytes();
                         string macAddress = BitConverter.ToString(bytes);
                         Console.WriteLine("Interface: " + nic.Name + ", MAC Address: " + macAddress);
-                        mac = macAddress;
                         return macAddress;
                     }
                 }
-                return mac;
+                return "";
             }
             catch (Exception ex)
             {
