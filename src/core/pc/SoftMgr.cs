@@ -10,7 +10,8 @@ namespace MinGame.core.pc
 {
 
     /// <summary>
-    /// Fields come from one Uninstall registry subkey, and any missing value is filled with "--".
+    /// Fields come from one Uninstall registry subkey; a missing value is filled with "--" ("-|-" for
+    /// the uninstall path).
     /// </summary>
     class SoftItem
     {
